@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CE_InvokeFromDB : MonoBehaviour
+{
+	/// <summary>
+	/// Calls the method by name with no delay, so it has to exist on CE_Database.core.
+	/// </summary>
+	public void invokeFunction(string name)
+	{
+		CE_Database.core.Invoke(name, 0);
+	}
+}
