@@ -3,10 +3,10 @@ using UnityEngine;
 public class CE_InvokeFromDB : MonoBehaviour
 {
 	/// <summary>
-	/// Calls the method by name with no delay, so it has to exist on CE_Database.core.
+	/// Calls the method by name with no delay, so it has to exist on CE_CustomFunctions.core.
 	/// </summary>
 	public void invokeFunction(string name)
 	{
-		CE_Database.core.Invoke(name, 0);
+		CE_CustomFunctions.core.Invoke(name, 0);
 	}
 }

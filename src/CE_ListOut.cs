@@ -67,11 +67,11 @@ public class CE_ListOut : MonoBehaviour {
             if(!writeMain)
             {
                 var fileName = "choices";
-                WriteToXmlFile<List<choice>>(filePath + "\\" + fileName + "_" + filePrefix + ".xml", choiceOptions, false);
+                WriteToXmlFile<List<choice>>(Path.Combine(filePath, fileName + "_" + filePrefix + ".xml"), choiceOptions, false);
             }else
             {
                 var fileName = "dialogue";
-                WriteToXmlFile<List<dialogue>>(filePath + "\\" + fileName + "_" + filePrefix + ".xml", dialoguePrefs, false);
+                WriteToXmlFile<List<dialogue>>(Path.Combine(filePath, fileName + "_" + filePrefix + ".xml"), dialoguePrefs, false);
             }
             Debug.Log("File created in : " + filePath);
         }
@@ -94,12 +94,12 @@ public class CE_ListOut : MonoBehaviour {
             if(!importMain)
             {
                 var fileName = "choices";
-                engine.choice_options = ReadFromXmlFile<List<choice>>(filePath + "\\" + fileName + "_" + filePrefix + ".xml");
+                engine.choice_options = ReadFromXmlFile<List<choice>>(Path.Combine(filePath, fileName + "_" + filePrefix + ".xml"));
             }
             else
             {
                 var fileName = "dialogue";
-                engine.dialogue_prefs = ReadFromXmlFile<List<dialogue>>(filePath + "\\" + fileName + "_" + filePrefix + ".xml");
+                engine.dialogue_prefs = ReadFromXmlFile<List<dialogue>>(Path.Combine(filePath, fileName + "_" + filePrefix + ".xml"));
             }
             Debug.Log("File loaded from : " + filePath);
         }

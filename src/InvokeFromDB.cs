@@ -3,6 +3,6 @@ using UnityEngine;
 public class InvokeFromDB : MonoBehaviour {
     public void invokeFunction(string name)
     {
-        CE_Database.core.Invoke(name, 0);
+        CE_CustomFunctions.core.Invoke(name, 0);
     }
 }
