@@ -130,7 +130,7 @@ public static class Scenes
 
     // ---------------------------------------------------------------- story
 
-    static void BuildStory()
+    public static void BuildStory()
     {
         Obj("MainCamera").AddComponent<Camera>().tag = "MainCamera";
         GameObject background = Obj("Background");
@@ -502,7 +502,7 @@ public static class Scenes
         CE_ClosingCredits credits = Label("Credits", null, "Thanks for playing!").gameObject.AddComponent<CE_ClosingCredits>();
         Label("Author", credits.transform, "Story: the example");
         credits.speed = 10;
-        credits.endPositionY = 600;
+        credits.endPositionY = 1200;
         credits.manager = manager;
         credits.SceneToLoad = MainMenu;
         credits.transitionObject = Overlay();
