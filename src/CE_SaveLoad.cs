@@ -556,6 +556,9 @@ public class CE_SaveLoad : MonoBehaviour
                 if (saveCoroutine != null)
                 {
                     StopCoroutine(saveCoroutine);
+                    // The stopped run never clears its flag, which would keep the new run from
+                    // starting and leave the icon on screen.
+                    saving = false;
                 }
                 saveCoroutine = StartCoroutine(saveAnimation());
             }
