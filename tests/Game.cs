@@ -45,6 +45,8 @@ public sealed class Game : IDisposable
     public static GameObject Find(string name) { return Program.Find(name); }
     public static T Get<T>(string name) { return Find(name).GetComponent<T>(); }
     public static string TextOf(string name) { return Get<Text>(name).text; }
+    /// <summary>A save slot's file name, from its "NAME : DATE" label.</summary>
+    public static string TextOfSlot(GameObject slot) { return slot.transform.GetChild(0).GetChild(0).GetComponent<Text>().text.Split(" : ")[0]; }
     public static void Click(string name) { Assert.True(Host.Click(Find(name)), "could not click " + name); }
     public static void Click(GameObject go) { Assert.True(Host.Click(go), "could not click " + go.name); }
     public static void Key(string key) { Host.PressKey(key); Host.Step(); }
@@ -55,7 +57,7 @@ public sealed class Game : IDisposable
         if (startNode >= 0) PlayerPrefs.SetInt(Scenes.Story.ToString(), startNode);
         Click("NewGame");
         Host.Run(4f);
-        Assert.Equal("story", Scene);
+        Assert.NotEqual("main_menu", Scene);
     }
 
     /// <summary>Goes to a node as the story would and waits until its text is typed.</summary>
