@@ -36,6 +36,9 @@ public class CE_NodeTimer : MonoBehaviour {
         if (ChoiceEngineCore.core.nodes[ChoiceEngineCore.core.nodes.Count - 1] == info.node) {
             ChoiceEngineCore.core.genAdd(info.nextNode, false);
         }
+
+        // Reset so a later visit to the same node starts a fresh timer.
+        switchingNode = -9991;
     }
 }
 
