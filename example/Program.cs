@@ -114,7 +114,7 @@ public static class Program
         Text text = go.GetComponent<Text>();
         if (text != null && text.text != "") parts.Add("\"" + text.text + "\"");
         Image image = go.GetComponent<Image>();
-        if (image != null && image.enabled && image.sprite != null) parts.Add("<" + image.sprite.name + ">");
+        if (image != null && image.enabled && image.sprite != null) parts.Add("<" + (image.sprite.name != "" ? image.sprite.name : image.sprite.texture.width + "x" + image.sprite.texture.height) + ">");
         else if (image != null && image.color.a > 0 && go.GetComponent<Button>() == null) parts.Add("<blank, alpha " + image.color.a.ToString("F2", CultureInfo.InvariantCulture) + ">");
         VideoPlayer video = go.GetComponent<VideoPlayer>();
         if (video != null && video.isPlaying && go.GetComponent<RawImage>().enabled) parts.Add("<video " + video.clip.name + ">");

@@ -235,10 +235,11 @@ public static class Scenes
         countDown.countDownList.Add(new countDownInfo { countDownNode = 8, timeToChoose = 5, redirectNode = 10 });
 
         GameObject requestForm = Obj("NameForm", null, false);
-        GameObject nameConfirm = Obj("NameConfirm", requestForm.transform, false);
         nameForm.input = Obj("NameInput", requestForm.transform).AddComponent<InputField>();
-        nameForm.confirmationText = Label("ConfirmName", nameConfirm.transform, "");
+        GameObject nameConfirm = null;
         Btn("NameOk", requestForm.transform, "OK", () => { nameForm.SetName(); nameForm.ConfirmationText(); functions.toggle(nameConfirm); });
+        nameConfirm = Obj("NameConfirm", requestForm.transform, false);
+        nameForm.confirmationText = Label("ConfirmName", nameConfirm.transform, "");
         Btn("NameYes", nameConfirm.transform, "Yes", () => { engine.NameCheck(); functions.toggle(requestForm); });
         Btn("NameNo", nameConfirm.transform, "No", () => functions.toggle(nameConfirm));
         nameForm.NameObject = requestForm;

@@ -353,6 +353,9 @@ public class StoryTests
             Assert.Equal(9, Game.Node);
             Host.Run(1.5f);
             Assert.Equal(11, Game.Node);
+            Game.Goto(9);
+            Host.Run(1.5f);
+            Assert.Equal(11, Game.Node);
         }
         using (Game game = new Game())
         {
