@@ -119,8 +119,8 @@ public static class Scenes
         db.cg_list.Add(new cg { id = 1, sprite = Art("cg_beach") });
         db.custom_variables.Add(new customVariable { id = 0, permanent = true });
         db.custom_variables.Add(new customVariable { id = 1 });
-        string[] sounds = { "menu_theme", "story_theme", "rain", "waves", "click", "typing", "credits_theme", "door", "chime" };
-        float[] seconds = { 120, 120, 10, 2, 0.2f, 0.02f, 60, 1, 1 };
+        string[] sounds = { "menu_theme", "story_theme", "rain", "waves", "click", "typing", "credits_theme", "door", "chime", "sea_theme" };
+        float[] seconds = { 120, 120, 10, 2, 0.2f, 0.02f, 60, 1, 1, 120 };
         for (int i = 0; i < sounds.Length; i++) db.audioClips.Add(new audioData { id = i, audio = Clip(sounds[i], seconds[i]) });
         string[] images = { "bg_street", "bg_beach", "bg_home", "alice", "alice_blink", "alice_smile", "bob", "alice_portrait", "bob_portrait" };
         int[] imageIds = { 10, 11, 12, 20, 21, 22, 23, 30, 31 };
@@ -392,7 +392,7 @@ public static class Scenes
                 change_background = true, backgroundImageId = 10, fadeTransition = true, backgroundFadeTransitionSpeed = 0.05f,
                 change_sound = true, soundId = 1,
                 soundEffects = { new soundEffect { id = 100, audioClipId = 2, playOnLoop = true } },
-                characterSprites = { 20, -1 }, char_scale = { 1 },
+                characterSprites = { 20, -1 }, char_scale = { 1.5f },
             },
             new dialogue
             {
@@ -427,6 +427,7 @@ public static class Scenes
                 node = 4, next_node = 8, label = "Beach", text_area_sensitive = true, dispawn_prev_options = true,
                 content = Say("The sea is calm. Alice smiles.", "La mer est calme. Alice sourit."),
                 change_background = true, backgroundImageId = 11, hideCharPortrait = true, cg_to_unlock = { 1 },
+                change_sound = true, soundId = 9, fade = true,
                 soundEffectsToKill = { 100 }, soundEffects = { new soundEffect { id = 101, audioClipId = 3 } },
                 objectsToSpawn = { new objectSpawnData { prefabToSpawn = Prefab("Seashell", go => go.AddComponent<Image>().sprite = Art("seashell")), coordinates = new Vector3(50, -20, 0), setCustomScale = true, customScale = new Vector3(2, 2, 1) } },
                 characterSprites = { 22, -1 }, prefabs = { null, Prefab("Statue", go => go.AddComponent<Image>().sprite = Art("statue")) },
@@ -451,8 +452,8 @@ public static class Scenes
             },
             new dialogue
             {
-                node = 7, next_node = 8, label = "Door", text_area_sensitive = true, dispawn_prev_options = true,
-                content = Say("The door creaks open.", "La porte s'ouvre en grinçant."),
+                node = 7, next_node = 8, label = "Door", text_area_sensitive = true, dispawn_prev_options = true, appendToPreviousText = true,
+                content = Say(" The door creaks open.", " La porte s'ouvre en grinçant."),
                 functionsToInvoke = { new invokeInfo { functionName = "example", delay = 0.5f } },
                 soundEffects = { new soundEffect { id = 102, audioClipId = 7 } },
             },

@@ -13,7 +13,7 @@ namespace UnityEngine
         /// <summary>Simulated seconds per frame.</summary>
         public static float TimeStep = 1f / 60f;
         public static double time { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
         public static bool quitRequested, paused;
         public static Action<string> Log = Console.WriteLine;
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "choice-engine");

@@ -33,6 +33,7 @@ public class StoryTests
             Assert.Equal("bg_street", Game.Get<Image>("Background").sprite.name);
             Assert.False(Game.Find("BackgroundFade").activeSelf);
             Assert.Equal("alice", Game.Get<Image>("SpriteLeft").sprite.name);
+            Assert.Equal(96f, Game.Get<RectTransform>("SpriteLeft").sizeDelta.x);
             Assert.False(Game.Find("SpriteRight").activeSelf);
             AudioSource music = Game.Find("Core").GetComponents<AudioSource>()[0];
             Assert.True(music.isPlaying && music.clip.name == "story_theme");
@@ -72,6 +73,7 @@ public class StoryTests
             Assert.True(Game.Db.cg_list[1].unlocked);
             Assert.False(Game.Find("Portrait").activeSelf);
             Assert.DoesNotContain(Game.Db.globalSoundEffects, e => e.id == 100);
+            Assert.Equal("sea_theme", music.clip.name);
             Assert.True(Game.Get<CE_Dialogue>("Text").allowed);
 
             Game.Goto(5);
@@ -80,8 +82,15 @@ public class StoryTests
             Assert.Equal("bob_portrait", Game.Get<Image>("Portrait").sprite.name);
             Assert.Equal("Bob", Game.TextOf("Name"));
 
-            Game.Goto(7);
+            Game.Goto(3);
+            Game.Engine.genAdd(7, false);
+            Assert.DoesNotContain("I got invoked!", game.log);
+            Host.Run(2f);
             Assert.Contains("I got invoked!", game.log);
+            Assert.Equal("Where shall we go? The door creaks open.", Game.TextOf("Text"));
+            Game.Engine.print_text = false;
+            Game.Engine.genAdd(6, false);
+            Assert.Equal("It does not work. Maybe later.", Game.TextOf("Text"));
         }
     }
 
