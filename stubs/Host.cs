@@ -98,7 +98,7 @@ namespace UnityEngine
 
         static bool Ready(Coroutine c)
         {
-            if (c.waitingFor is WaitForSeconds) return time + 1e-6 >= c.resumeAt;
+            if (c.waitingFor is WaitForSeconds) return c.frame < frameCount && time + 1e-6 >= c.resumeAt;
             if (c.waitingFor is Coroutine other) return other.done;
             return c.frame < frameCount;
         }
@@ -193,7 +193,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs an action on the next frame (e.g. a video's prepareCompleted).</summary>
-        internal static void NextFrame(Action action) { invokes.Add((null, null, action, time)); }
+        internal static void NextFrame(Action action) { invokes.Add((null, null, action, time + TimeStep / 2)); }
 
         static void CallInvoked(MonoBehaviour target, string method)
         {
