@@ -84,6 +84,7 @@ public class RulesTests
             Assert.Equal(61, Pick());
             check.checkExactValue = false;
             check.checkLessThan = true;
+            Assert.Equal(62, Pick());
             check.valueToCheck = 6;
             Assert.Equal(61, Pick());
             check.checkLessThan = false;
