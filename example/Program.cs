@@ -13,7 +13,7 @@ using UnityEngine.Video;
 /// standard input, one command a line:
 ///   click N | set N VALUE | key K | call OBJECT COMPONENT METHOD [ARGS] | wait SECONDS | quit
 /// After each line it runs one simulated second (or the wait) and prints the screen.
-/// Saves go to CHOICE_ENGINE_DATA when it is set.
+/// Saves go to VN_DATA when it is set.
 /// </summary>
 public static class Program
 {
@@ -21,7 +21,7 @@ public static class Program
 
     public static void Main()
     {
-        string dataPath = Environment.GetEnvironmentVariable("CHOICE_ENGINE_DATA");
+        string dataPath = Environment.GetEnvironmentVariable("VN_DATA");
         if (!string.IsNullOrEmpty(dataPath)) Host.persistentDataPath = dataPath;
         Scenes.Register();
         Host.LoadScene(Scenes.MainMenu);

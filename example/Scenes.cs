@@ -43,7 +43,7 @@ public static class Scenes
         CE_MainMenuLoadGame loader = menuObject.AddComponent<CE_MainMenuLoadGame>();
 
         Transform root = menuObject.transform;
-        Label("Title", root, "Choice Engine");
+        Label("Title", root, "A rainy day");
         GameObject settings = Obj("Settings", root, false);
         GameObject loadWindow = Obj("LoadWindow", root, false);
         GameObject galleryWindow = Obj("GalleryWindow", root, false);

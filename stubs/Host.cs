@@ -16,7 +16,7 @@ namespace UnityEngine
         internal static int frameCount { get; private set; }
         public static bool quitRequested, paused;
         public static Action<string> Log = Console.WriteLine;
-        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "choice-engine");
+        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "visual-novel");
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         static readonly Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();

@@ -20,7 +20,7 @@ public sealed class Game : IDisposable
 
     public Game(Action beforeStart = null)
     {
-        dataPath = Directory.CreateTempSubdirectory("ce-test").FullName;
+        dataPath = Directory.CreateTempSubdirectory("vn-test").FullName;
         Restart(beforeStart);
     }
 
