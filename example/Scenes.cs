@@ -44,17 +44,18 @@ public static class Scenes
 
         Transform root = menuObject.transform;
         Label("Title", root, "A rainy day");
-        GameObject settings = Obj("Settings", root, false);
-        GameObject loadWindow = Obj("LoadWindow", root, false);
-        GameObject galleryWindow = Obj("GalleryWindow", root, false);
-        GameObject exitWindow = Obj("ExitWindow", root, false);
-        GameObject confirm = Obj("Confirm", root, false);
-
+        GameObject settings = null, loadWindow = null, galleryWindow = null;
         Btn("NewGame", root, "New game", menu.newGame);
         Btn("LoadGame", root, "Load game", () => { functions.toggle(loadWindow); loader.gen(); });
         Btn("SettingsButton", root, "Settings", () => functions.toggle(settings));
         Btn("Gallery", root, "Gallery", () => { functions.toggle(galleryWindow); gallery.spawn(); });
         Btn("Exit", root, "Exit", exit.Exit);
+
+        settings = Obj("Settings", root, false);
+        loadWindow = Obj("LoadWindow", root, false);
+        galleryWindow = Obj("GalleryWindow", root, false);
+        GameObject exitWindow = Obj("ExitWindow", root, false);
+        GameObject confirm = Obj("Confirm", root, false);
 
         SettingsControls(menu, settings.transform, 0.1f, 1f);
         Btn("Apply", settings.transform, "Apply", menu.ApplySettings);
