@@ -88,7 +88,7 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && !(c.waitingFor is WaitForEndOfFrame) && Ready(c)) Resume(c);
             foreach (Coroutine c in coroutines.ToArray())
-                if (!c.done && c.waitingFor is WaitForEndOfFrame && c.frame <= frameCount) Resume(c);
+                if (!c.done && c.waitingFor is WaitForEndOfFrame) Resume(c);
             coroutines.RemoveAll(c => c.done);
             keyDown = null;
             foreach (Object o in pendingDestroys.ToArray()) DestroyNow(o);
@@ -137,21 +137,16 @@ namespace UnityEngine
             return found;
         }
 
-        static void AwakeObject(GameObject go)
+        /// <summary>Awake for the behaviours not yet awake; while a scene is built, after it.</summary>
+        internal static void AwakeObject(GameObject go)
         {
-            if (go.destroyed || go.isAsset || !go.activeInHierarchy) return;
+            if (building || go.destroyed || go.isAsset || !go.activeInHierarchy) return;
             foreach (Component c in go.components.ToArray())
                 if (c is MonoBehaviour b && !b.awoken && !b.destroyed) { b.awoken = true; Call(b, "Awake"); }
         }
 
-        internal static void AwakeIfReady(MonoBehaviour b)
-        {
-            if (!building && !b.awoken && !b.gameObject.isAsset && b.gameObject.activeInHierarchy) { b.awoken = true; Call(b, "Awake"); }
-        }
-
         internal static void AwakeHierarchy(GameObject go)
         {
-            if (building) return;
             AwakeObject(go);
             foreach (Transform child in go.transform) AwakeHierarchy(child.gameObject);
         }

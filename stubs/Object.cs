@@ -41,7 +41,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             T copy = Host.Instantiate(original, parent);
-            Transform t = copy as Transform ?? (copy as GameObject)?.transform ?? (copy as Component)?.transform;
+            Transform t = (copy as GameObject)?.transform ?? (copy as Component).transform;
             t.position = position;
             t.rotation = rotation;
             return copy;
@@ -101,7 +101,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = Attach((Component)Activator.CreateInstance(type, true));
-            if (c is MonoBehaviour b) Host.AwakeIfReady(b);
+            if (c is MonoBehaviour) Host.AwakeObject(this);
             return c;
         }
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
