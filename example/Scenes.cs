@@ -454,7 +454,7 @@ public static class Scenes
             new dialogue
             {
                 node = 7, next_node = 8, label = "Door", text_area_sensitive = true, dispawn_prev_options = true, appendToPreviousText = true,
-                content = Say(" The door creaks open.", " La porte s'ouvre en grinçant."),
+                content = Say(" The door creaks open onto a dark, dusty hall.", " La porte s'ouvre en grinçant sur un couloir sombre."),
                 functionsToInvoke = { new invokeInfo { functionName = "example", delay = 0.5f } },
                 soundEffects = { new soundEffect { id = 102, audioClipId = 7 } },
             },

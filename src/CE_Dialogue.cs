@@ -54,7 +54,7 @@ public class CE_Dialogue : MonoBehaviour {
 
 				//End of typing like
 				ChoiceEngineCore.core.sTextCoroutine();
-				gameObject.GetComponent<Text>().text = CE_FunctionDB.core.getListContentByLanguage(ChoiceEngineCore.core.dialogue_prefs[pointers[ChoiceEngineCore.core.nodes.Count - 1]].content);
+				gameObject.GetComponent<Text>().text = ChoiceEngineCore.core.currentText;
 			}
 			else
 			{

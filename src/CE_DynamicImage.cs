@@ -56,11 +56,12 @@ public class CE_DynamicImage : MonoBehaviour
 		{
 			partInfo originalPart = getPartInfoById(info.originalPartId);
 
-			// A disabled part with no created object falls through to the else branch and may be
-			// created.
-			if (info.disablePart && originalPart.createdPartObject != null)
+			if (info.disablePart)
 			{
-				Destroy(originalPart.createdPartObject);
+				if (originalPart.createdPartObject != null)
+				{
+					Destroy(originalPart.createdPartObject);
+				}
 			}
 			else
 			{

@@ -155,6 +155,7 @@ public class CE_SaveLoad : MonoBehaviour
                     aff.current_affection = data.affection[i];
                     i++;
                 }
+                CE_Characters.core.UpdateAffections();
                 //sets items
                 i = 0;
                 foreach (Items item in CE_Database.core.items_list)
@@ -173,8 +174,8 @@ public class CE_SaveLoad : MonoBehaviour
 
                 // Rebuilds the scene by replaying every dialogue whose node is in the history.
                 // Later matches overwrite earlier ones, so the order of dialogue_prefs decides
-                // which background, music, video and portrait win. -1 means "never set" and leaves
-                // that part alone.
+                // which background, music, video and portrait win. -1 means "never set": it leaves
+                // the background and music alone and hides the video and portrait.
                 int c = -1, b = -1, v = -1, p = -1;
                 List<int> pTK = new List<int>();
                 List<int> charSpr = new List<int>();
@@ -406,7 +407,13 @@ public class CE_SaveLoad : MonoBehaviour
                     {
                         ChoiceEngineCore.core.videoPlayerObject.SetActive(true);
                     }
+                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<RawImage>().enabled = true;
                     ChoiceEngineCore.core.videoPlayerObject.GetComponent<UnityEngine.Video.VideoPlayer>().Play();
+                }
+                else
+                {
+                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<UnityEngine.Video.VideoPlayer>().Stop();
+                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<RawImage>().enabled = false;
                 }
 
 

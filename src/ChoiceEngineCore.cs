@@ -901,7 +901,7 @@ public class ChoiceEngineCore : SettingsStorage
                     }
                 }
 
-                int nextNode = dialogue_prefs[j].next_node;
+                int nextNode = !dialogue_prefs[j].next_is_random ? dialogue_prefs[j].next_node : dialogue_prefs[j].random_nodes[Random.Range(0, dialogue_prefs[j].random_nodes.Count)];
                 if (!customVariableCheckPassed)
                 {
                     nextNode = customRedirect;
@@ -1318,7 +1318,7 @@ public class ChoiceEngineCore : SettingsStorage
                 }
             }
 
-            int nn = nextNode;
+            int nn = !dialogue_prefs[j].next_is_random ? nextNode : dialogue_prefs[j].random_nodes[Random.Range(0, dialogue_prefs[j].random_nodes.Count)];
             // Here loadLevelOnClick is checked after the node checks are computed, but it still
             // takes priority over them.
             if (dialogue_prefs[j].loadLevelOnClick)

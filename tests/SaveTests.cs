@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 
 /// <summary>Jobs 10, 11 and 12: saving, loading in the story and loading from the main menu.</summary>
@@ -71,7 +72,12 @@ public class SaveTests
             Game.Db.custom_variables[1].value = 9;
             saveLoad.newSave("slot");
             Game.Goto(5);
+            Game.Goto(6);
+            saveLoad.quickSave();
             Game.Goto(4);
+            saveLoad.Load();
+            Host.Run(1f);
+            Assert.True(Game.Get<RawImage>("Video").enabled && Game.Get<VideoPlayer>("Video").isPlaying);
 
             Game.Click("MenuButton");
             Game.Click("Load");
@@ -89,6 +95,7 @@ public class SaveTests
             Assert.Equal("bob", Game.Get<Image>("SpriteRight").sprite.name);
             Assert.True(Game.Get<Image>("SpriteRight").enabled);
             Assert.False(Game.Find("Portrait").activeSelf);
+            Assert.False(Game.Get<RawImage>("Video").enabled);
             Assert.Equal("Where shall we go?", Game.TextOf("Text"));
 
             Game.Click("Load");
@@ -141,6 +148,7 @@ public class SaveTests
         {
             game.NewGame();
             Game.Goto(2);
+            Game.Goto(12);
             CE_SaveLoad saveLoad = Game.Get<CE_SaveLoad>("Core");
             saveLoad.newSave("keep");
             saveLoad.quickSave();
@@ -163,8 +171,9 @@ public class SaveTests
             Game.Click("Yes");
             Host.Run(4f);
             Assert.Equal("story", Game.Scene);
-            Assert.Equal(new[] { 0, 2 }, Game.Engine.nodes);
+            Assert.Equal(new[] { 0, 2, 12 }, Game.Engine.nodes);
             Assert.True(Game.Db.items_list[0].obtained);
+            Assert.Equal("Acquaintance", Game.Db.characters[0].status);
             Assert.False(PlayerPrefs.HasKey("loadPath"));
         }
     }

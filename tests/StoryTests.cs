@@ -87,7 +87,7 @@ public class StoryTests
             Assert.DoesNotContain("I got invoked!", game.log);
             Host.Run(2f);
             Assert.Contains("I got invoked!", game.log);
-            Assert.Equal("Where shall we go? The door creaks open.", Game.TextOf("Text"));
+            Assert.Equal("Where shall we go? The door creaks open onto a dark, dusty hall.", Game.TextOf("Text"));
             Game.Engine.print_text = false;
             Game.Engine.genAdd(6, false);
             Assert.Equal("It does not work. Maybe later.", Game.TextOf("Text"));
@@ -110,6 +110,13 @@ public class StoryTests
             Host.Run(1f);
             Game.Click("Text");
             Assert.Equal(3, Game.Node);
+
+            Game.Engine.genAdd(7, false);
+            Host.Step();
+            Game.Click("Text");
+            Assert.Equal("Where shall we go? The door creaks open onto a dark, dusty hall.", Game.TextOf("Text"));
+            Game.Click("Text");
+            Assert.Equal(8, Game.Node);
 
             Game.Goto(6);
             Game.Click("MenuButton");
@@ -176,8 +183,11 @@ public class StoryTests
             Assert.True(Game.Modes.nodeAutoplayEnabled);
             Assert.True(Game.Find("ClickCatcher").activeSelf);
             Assert.Equal(11, Game.Node);
+            Game.Engine.genAdd(10, false);
             Host.Run(1.5f);
-            Assert.Equal("story", Game.Scene);
+            Assert.Equal(10, Game.Node);
+            Host.Run(2f);
+            Assert.Equal(11, Game.Node);
             Host.Run(4f);
             Assert.Equal("credits", Game.Scene);
             Assert.True(Game.Modes.nodeAutoplayEnabled);
@@ -207,6 +217,13 @@ public class StoryTests
             Assert.Equal(new[] { 2, 12, 3 }, Game.Engine.nodes.Skip(Game.Engine.nodes.Count - 3));
             Assert.False(Game.Modes.nodeSkipEnabled);
             Assert.Empty(Game.Db.globalSoundEffects);
+
+            Game.Goto(2);
+            Game.Db.skipDelay = 5f;
+            Game.Click("Skip");
+            Game.Engine.genAdd(10, false);
+            Host.Run(5.1f);
+            Assert.Equal(new[] { 10, 11 }, Game.Engine.nodes.Skip(Game.Engine.nodes.Count - 2));
         }
     }
 
@@ -383,14 +400,16 @@ public class StoryTests
         using (Game game = new Game())
         {
             game.NewGame();
+            Game.Goto(10);
+            GameObject body = Assert.Single(Game.Children("Companion"));
+            Assert.Equal("cat_running", body.GetComponent<Image>().sprite.name);
+            Assert.Equal(80f, body.transform.localPosition.x);
             Game.Goto(9);
             GameObject[] parts = Game.Children("Companion");
             Assert.Equal(new[] { "cat_sitting", "hat" }, parts.Select(p => p.GetComponent<Image>().sprite.name));
             Assert.Equal(40f, parts[1].transform.localPosition.y);
             Game.Goto(10);
-            GameObject body = Assert.Single(Game.Children("Companion"));
-            Assert.Equal("cat_running", body.GetComponent<Image>().sprite.name);
-            Assert.Equal(80f, body.transform.localPosition.x);
+            Assert.Single(Game.Children("Companion"));
 
             Game.Get<CE_DynamicImage>("Companion").keepEnabledOnUnrelatedNodes = false;
             Game.Goto(6);
