@@ -29,12 +29,12 @@ namespace UnityEngine
         internal static string keyDown;
         static bool building;
 
-        /// <summary>Destroys everything, forgets scenes and PlayerPrefs and restarts the clock.</summary>
+        /// <summary>Destroys everything, forgets scenes and the PlayerPrefs in memory (not their file) and restarts the clock.</summary>
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray()) DestroyNow(go);
             objects.Clear(); scenes.Clear(); pendingDestroys.Clear(); coroutines.Clear(); invokes.Clear();
-            PlayerPrefs.prefs.Clear();
+            PlayerPrefs.Forget();
             time = 0; frameCount = 0; quitRequested = paused = false; pendingScene = null; keyDown = null;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Application, PlayerPrefs, Debug, Input and Screen.
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -13,16 +14,41 @@ namespace UnityEngine
         public static void Quit() { Host.quitRequested = true; }
     }
 
-    /// <summary>Kept for the run only.</summary>
+    /// <summary>
+    /// Kept across runs in one file of the persistent data folder: read when first used, written
+    /// when a value is set or deleted.
+    /// </summary>
     public static class PlayerPrefs
     {
-        internal static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
-        public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { prefs.Remove(key); }
-        public static void SetInt(string key, int value) { prefs[key] = value; }
-        public static void SetString(string key, string value) { prefs[key] = value; }
-        public static int GetInt(string key) { return prefs.TryGetValue(key, out object v) && v is int i ? i : 0; }
-        public static string GetString(string key) { return prefs.TryGetValue(key, out object v) && v is string s ? s : ""; }
+        static Dictionary<string, object> prefs;
+        static string file { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        /// <summary>Forgets what is in memory only; the next use reads the file again.</summary>
+        internal static void Forget() { prefs = null; }
+
+        static Dictionary<string, object> Prefs
+        {
+            get
+            {
+                if (prefs == null)
+                {
+                    prefs = new Dictionary<string, object>();
+                    if (File.Exists(file))
+                        foreach (KeyValuePair<string, JsonElement> pair in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)))
+                            prefs[pair.Key] = pair.Value.ValueKind == JsonValueKind.Number ? pair.Value.GetInt32() : pair.Value.GetString();
+                }
+                return prefs;
+            }
+        }
+
+        static void Write() { File.WriteAllText(file, JsonSerializer.Serialize(prefs)); }
+
+        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
+        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Write(); }
+        public static void SetInt(string key, int value) { Prefs[key] = value; Write(); }
+        public static void SetString(string key, string value) { Prefs[key] = value; Write(); }
+        public static int GetInt(string key) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : 0; }
+        public static string GetString(string key) { return Prefs.TryGetValue(key, out object v) && v is string s ? s : ""; }
     }
 
     public static class Debug

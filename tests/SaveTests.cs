@@ -147,6 +147,10 @@ public class SaveTests
         using (Game game = new Game())
         {
             game.NewGame();
+            Game.Goto(1);
+            Game.Get<InputField>("NameInput").text = "Sam";
+            Game.Click("NameOk");
+            Game.Click("NameYes");
             Game.Goto(2);
             Game.Goto(12);
             CE_SaveLoad saveLoad = Game.Get<CE_SaveLoad>("Core");
@@ -171,9 +175,11 @@ public class SaveTests
             Game.Click("Yes");
             Host.Run(4f);
             Assert.Equal("story", Game.Scene);
-            Assert.Equal(new[] { 0, 2, 12 }, Game.Engine.nodes);
+            Assert.Equal(new[] { 0, 1, 2, 12 }, Game.Engine.nodes);
             Assert.True(Game.Db.items_list[0].obtained);
             Assert.Equal("Acquaintance", Game.Db.characters[0].status);
+            Game.Key("l");
+            Assert.Equal("Alice : Nice to meet you, Sam. Take this key.", Game.Children("LogEntries")[2].GetComponent<Text>().text);
             Assert.False(PlayerPrefs.HasKey("loadPath"));
         }
     }
