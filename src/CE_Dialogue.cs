@@ -216,7 +216,7 @@ public class CE_Dialogue : MonoBehaviour {
 		}
 	}
 
-	private int randNodeGen(List<int> ls)
+	public int randNodeGen(List<int> ls)
 	{
 		// Random.Range with int arguments excludes the upper bound, so every element is reachable;
 		// an empty list throws.

@@ -407,13 +407,11 @@ public class CE_SaveLoad : MonoBehaviour
                     {
                         ChoiceEngineCore.core.videoPlayerObject.SetActive(true);
                     }
-                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<RawImage>().enabled = true;
-                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<UnityEngine.Video.VideoPlayer>().Play();
+                    ChoiceEngineCore.core.PlayPreparedVideo(ChoiceEngineCore.core.videoPlayerObject.GetComponent<UnityEngine.Video.VideoPlayer>());
                 }
                 else
                 {
-                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<UnityEngine.Video.VideoPlayer>().Stop();
-                    ChoiceEngineCore.core.videoPlayerObject.GetComponent<RawImage>().enabled = false;
+                    ChoiceEngineCore.core.DisableBackgroundVideo();
                 }
 
 

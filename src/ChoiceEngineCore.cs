@@ -595,13 +595,13 @@ public class ChoiceEngineCore : SettingsStorage
     /// </summary>
     bool videoPlayerActive => _videoPlayerRenderTarget.enabled;
 
-    void PlayPreparedVideo(VideoPlayer vp)
+    public void PlayPreparedVideo(VideoPlayer vp)
     {
         _videoPlayerRenderTarget.enabled = true;
         vp.Play();
     }
 
-    void DisableBackgroundVideo()
+    public void DisableBackgroundVideo()
     {
         if (!videoPlayerActive)
         {
@@ -901,7 +901,7 @@ public class ChoiceEngineCore : SettingsStorage
                     }
                 }
 
-                int nextNode = !dialogue_prefs[j].next_is_random ? dialogue_prefs[j].next_node : dialogue_prefs[j].random_nodes[Random.Range(0, dialogue_prefs[j].random_nodes.Count)];
+                int nextNode = !dialogue_prefs[j].next_is_random ? dialogue_prefs[j].next_node : CE_Dialogue.core.randNodeGen(dialogue_prefs[j].random_nodes);
                 if (!customVariableCheckPassed)
                 {
                     nextNode = customRedirect;
@@ -1318,7 +1318,7 @@ public class ChoiceEngineCore : SettingsStorage
                 }
             }
 
-            int nn = !dialogue_prefs[j].next_is_random ? nextNode : dialogue_prefs[j].random_nodes[Random.Range(0, dialogue_prefs[j].random_nodes.Count)];
+            int nn = !dialogue_prefs[j].next_is_random ? nextNode : CE_Dialogue.core.randNodeGen(dialogue_prefs[j].random_nodes);
             // Here loadLevelOnClick is checked after the node checks are computed, but it still
             // takes priority over them.
             if (dialogue_prefs[j].loadLevelOnClick)
