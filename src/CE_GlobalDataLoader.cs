@@ -19,6 +19,7 @@ public class CE_GlobalDataLoader : MonoBehaviour {
 
         FileStream file = File.OpenRead(path);
         BinaryFormatter bf = new BinaryFormatter();
+        bf.Binder = new SaveDataBinder();
         GlobalData data = null;
         bool success;
         try{
@@ -37,6 +38,10 @@ public class CE_GlobalDataLoader : MonoBehaviour {
 
         int i = 0;
         foreach(bool status in data.cgList){
+            // A file from before CGs were removed holds more entries than the database.
+            if(i >= CE_Database.core.cg_list.Count){
+                break;
+            }
             CE_Database.core.cg_list[i].unlocked = status;
             i += 1;
         }
@@ -109,6 +114,7 @@ public class CE_GlobalDataLoader : MonoBehaviour {
         } else {
             FileStream file = File.Open(path, FileMode.Open);
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new SaveDataBinder();
             GlobalData data = null;
             bool success;
             try{

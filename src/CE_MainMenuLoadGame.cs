@@ -25,9 +25,14 @@ public class CE_MainMenuLoadGame : MonoBehaviour {
         PlayerPrefs.SetString("loadPath", filePath);
         if(File.Exists(Application.persistentDataPath + "/" + filePath)){
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new SaveDataBinder();
             FileStream file = File.Open(Application.persistentDataPath + "/" + filePath, FileMode.Open);
-            PlayerData data = (PlayerData) bf.Deserialize(file);
-            file.Close();
+            PlayerData data;
+            try{
+                data = (PlayerData) bf.Deserialize(file);
+            } finally{
+                file.Close();
+            }
 
             scene_id = data.currentLevel;
         }

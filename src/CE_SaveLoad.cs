@@ -61,8 +61,15 @@ public class CE_SaveLoad : MonoBehaviour
                     BinaryFormatter bf2 = new BinaryFormatter();
                     bf2.Binder = new SaveDataBinder();
                     FileStream file2 = File.Open(Application.persistentDataPath + "/" + PlayerPrefs.GetString("loadPath"), FileMode.Open);
-                    PlayerData data2 = (PlayerData)bf2.Deserialize(file2);
-                    file2.Close();
+                    PlayerData data2;
+                    try
+                    {
+                        data2 = (PlayerData)bf2.Deserialize(file2);
+                    }
+                    finally
+                    {
+                        file2.Close();
+                    }
 
                     int lvl = data2.currentLevel;
                     // If the save still names a different scene, that scene is loaded and
@@ -106,8 +113,7 @@ public class CE_SaveLoad : MonoBehaviour
 
     /// <summary>
     /// Restores a save by file name relative to persistentDataPath. If the save belongs to another
-    /// scene, it records the name and starts loading that scene, but the code below still runs on
-    /// the current scene's objects.
+    /// scene, it records the name and loads that scene, whose Start finishes the load.
     /// </summary>
     public void LoadingCore(string savename)
     {
@@ -123,14 +129,21 @@ public class CE_SaveLoad : MonoBehaviour
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new SaveDataBinder();
                 FileStream file = File.Open(Application.persistentDataPath + savename, FileMode.Open);
-                data = (PlayerData)bf.Deserialize(file);
-                file.Close();
+                try
+                {
+                    data = (PlayerData)bf.Deserialize(file);
+                }
+                finally
+                {
+                    file.Close();
+                }
 
                 int lvl = data.currentLevel;
                 if (lvl != SceneManager.GetActiveScene().buildIndex)
                 {
                     PlayerPrefs.SetString("loadPath", savename);
                     SceneManager.LoadScene(lvl);
+                    return;
                 }
 
                 ChoiceEngineCore.core.sTextCoroutine();
@@ -193,20 +206,20 @@ public class CE_SaveLoad : MonoBehaviour
 
                             if (instance.characterSprites.Count > 0)
                             {
-                                // This assigns the dialogue's own list, not a copy, so the -1 and
-                                // null marks below change that dialogue's data.
-                                charSpr = instance.characterSprites;
+                                // Copies, so the -1 and null marks below leave the dialogue's own
+                                // data alone.
+                                charSpr = new List<int>(instance.characterSprites);
                             }
                             if (instance.prefabs.Count > 0)
                             {
-                                prefs = instance.prefabs;
+                                prefs = new List<GameObject>(instance.prefabs);
                             }
 
                             // Only the spawn-point list of the last matching dialogue counts. An
                             // empty list clears it, and then no characters are respawned below.
                             if (instance.spawnPointsToKeep.Count > 0)
                             {
-                                pTK = instance.spawnPointsToKeep;
+                                pTK = new List<int>(instance.spawnPointsToKeep);
                             }
                             else
                             {
@@ -286,7 +299,8 @@ public class CE_SaveLoad : MonoBehaviour
                    
                 }
                 // Slots whose index is not in the keep list are blanked: -1 for sprites, null for
-                // prefabs. Then the dialogue at the last node gets these lists and spawns them.
+                // prefabs. Then the dialogue at the last node spawns these lists and gets its own
+                // back.
                 if (pTK.Count > 0)
                 {
                     for (int chSpr = 0; chSpr < charSpr.Count; chSpr++)
@@ -308,9 +322,13 @@ public class CE_SaveLoad : MonoBehaviour
                     {
                         if (ChoiceEngineCore.core.dialogue_prefs[inst].node == ChoiceEngineCore.core.nodes[ChoiceEngineCore.core.nodes.Count - 1])
                         {
+                            List<int> ownSprites = ChoiceEngineCore.core.dialogue_prefs[inst].characterSprites;
+                            List<GameObject> ownPrefabs = ChoiceEngineCore.core.dialogue_prefs[inst].prefabs;
                             ChoiceEngineCore.core.dialogue_prefs[inst].characterSprites = charSpr;
                             ChoiceEngineCore.core.dialogue_prefs[inst].prefabs = prefs;
                             ChoiceEngineCore.core.spawnCharacters(inst, true);
+                            ChoiceEngineCore.core.dialogue_prefs[inst].characterSprites = ownSprites;
+                            ChoiceEngineCore.core.dialogue_prefs[inst].prefabs = ownPrefabs;
                             break;
                         }
                     }
@@ -855,6 +873,7 @@ public class CE_SaveLoad : MonoBehaviour
         Destroy(rt);
             
         byte[] bytes = texture.EncodeToPNG(); //convert to png binary
+        Destroy(texture);
             
         // The capture goes to a shared temp.png and is then copied to its final name.
         string filename = Application.persistentDataPath + "/temp.png";
@@ -905,8 +924,9 @@ class levelNodes
     public List<int> nodes { get; set; }
 }
 /// <summary>
-/// Limits deserialization to primitives, arrays, List&lt;T&gt;, PlayerData and levelNodes. Any
-/// other type in the file throws a SerializationException.
+/// Limits deserialization to primitives, arrays, List&lt;T&gt;, PlayerData, levelNodes and the
+/// global data's GlobalData and traversedNode. Any other type in the file throws a
+/// SerializationException.
 /// </summary>
 sealed class SaveDataBinder : SerializationBinder
 {
@@ -930,6 +950,6 @@ sealed class SaveDataBinder : SerializationBinder
         {
             return isAllowed(type.GetGenericArguments()[0]);
         }
-        return type.IsPrimitive || type == typeof(PlayerData) || type == typeof(levelNodes);
+        return type.IsPrimitive || type == typeof(PlayerData) || type == typeof(levelNodes) || type == typeof(GlobalData) || type == typeof(traversedNode);
     }
 }

@@ -78,13 +78,17 @@ public class SaveTests
             saveLoad.Load();
             Host.Run(1f);
             Assert.True(Game.Get<RawImage>("Video").enabled && Game.Get<VideoPlayer>("Video").isPlaying);
+            dialogue choice = Game.Engine.dialogue_prefs.Find(d => d.node == 3);
+            Assert.Equal(new[] { 0, 1 }, choice.spawnPointsToKeep);
 
+            choice.spawnPointsToKeep = new List<int> { 1 };
             Game.Click("MenuButton");
             Game.Click("Load");
             Game.Click(Assert.Single(Game.Children("LoadSlots")));
             Assert.Equal("Load file \"slot_0\" ?", Game.TextOf("ConfirmText"));
             Game.Click("Yes");
             Host.Run(2f);
+            Assert.Equal(new[] { 20, 23 }, choice.characterSprites);
             Assert.Equal(new[] { 0, 2, 3 }, Game.Engine.nodes);
             Assert.Equal(new[] { 3, 0 }, Game.Db.characters.Take(2).Select(c => c.current_affection));
             Assert.Equal(new[] { true, false }, Game.Db.items_list.Select(i => i.obtained));
@@ -138,6 +142,8 @@ public class SaveTests
             using (FileStream file = File.Create(game.File("foreign.dat")))
                 new BinaryFormatter().Serialize(file, new List<string> { "not", "a", "save" });
             Assert.Throws<SerializationException>(() => Game.Get<CE_SaveLoad>("Core").LoadingCore("foreign.dat"));
+            game.Restart();
+            Assert.Throws<SerializationException>(() => Game.Get<CE_MainMenuLoadGame>("Menu").Load("foreign.dat"));
         }
     }
 
