@@ -111,7 +111,7 @@ public static class Scenes
         {
             id = 1, avatar = Art("bob_avatar"), max_affection = 10, gender = 0, age = 25, displayInCharactersWindow = true,
             name = Say("Bob", "Bob"), description = Say("Keeps the letters.", "Garde les lettres."),
-            affection_list = { new affection { minimum_affection_value = 10, relationship_status = Say("Stranger", "Inconnu") } },
+            affection_list = { new affection { minimum_affection_value = 0, relationship_status = Say("Stranger", "Inconnu") } },
         });
         db.characters.Add(new character { id = 2, max_affection = 10, gender = 2, name = Say("Narrator", "Narrateur") });
         db.items_list.Add(new Items { id = 0, category = 1, image = Art("item_key"), name = Say("Old key", "Vieille clé"), description = Say("It opens something.", "Elle ouvre quelque chose.") });

@@ -19,9 +19,9 @@ public class CE_Characters : MonoBehaviour
 	}
 
     /// <summary>
-    /// Clamps affection to 0..max and takes the status from the first level whose minimum is at or
-    /// above it, e.g. levels 10, 50 with affection 30 give the second. The list is read in stored
-    /// order, so it should ascend.
+    /// Clamps affection to 0..max and takes the status from the highest level whose minimum it
+    /// reaches, e.g. levels 10, 50 with affection 30 give the first. The list is read from its end,
+    /// so it should ascend.
     /// </summary>
     public void UpdateAffections()
     {
@@ -34,9 +34,9 @@ public class CE_Characters : MonoBehaviour
                 c.current_affection = c.max_affection;
 
             // If no level qualifies, the previous status is left as it is.
-            for(int i = 0; i < c.affection_list.Count; i++)
+            for(int i = c.affection_list.Count - 1; i >= 0; i--)
             {
-                if(c.current_affection <= c.affection_list[i].minimum_affection_value)
+                if(c.current_affection >= c.affection_list[i].minimum_affection_value)
                 {
                     if (c.affection_list.Count > i)
                         c.status = CE_FunctionDB.core.getListContentByLanguage(c.affection_list[i].relationship_status);

@@ -41,11 +41,14 @@ public class CE_DynamicImage : MonoBehaviour
 				}
 			}
 
-			// Deactivating the object stops Update, so it stays hidden until something else
-			// enables it.
+			// Only the parts are hidden, so this object's Update keeps running and shows them
+			// again at the next node with a set.
 			if (lastSetLoaded != currentNode && !keepEnabledOnUnrelatedNodes)
 			{
-				gameObject.SetActive(false);
+				foreach (Transform child in transform)
+				{
+					child.gameObject.SetActive(false);
+				}
 			}
 		}
 	}
@@ -93,13 +96,16 @@ public class CE_DynamicImage : MonoBehaviour
 			}
 		}
 
-		gameObject.SetActive(true);
+		foreach (Transform child in transform)
+		{
+			child.gameObject.SetActive(true);
+		}
 	}
 
 	private Sprite getImageById(int id)
 	{
-		// Throws if no image has that id, because Find returns null.
-		return images.Find(x => x.imageId == id).image;
+		// Null if no image has that id; the caller then leaves the part as it is.
+		return images.Find(x => x.imageId == id)?.image;
 	}
 
 	private partInfo getPartInfoById(int id)

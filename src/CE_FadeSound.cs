@@ -98,7 +98,8 @@ public class CE_FadeSound : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Stops the current fade, leaving volume where it was.
+	/// Stops the current fade, leaving volume where it was, and no longer reports a fade in
+	/// progress.
 	/// </summary>
 	public void sCoroutine()
 	{
@@ -106,5 +107,6 @@ public class CE_FadeSound : MonoBehaviour {
 		{
 			StopCoroutine(soundCoroutine);
 		}
+		fadeSoundInProgress = false;
 	}
 }

@@ -14,6 +14,10 @@ public class CE_NodeTimer : MonoBehaviour {
     /// per entry into its node, because switchingNode holds the node already being timed.
     /// </summary>
     private void Update() {
+        // Leaving the timed node lets a return to it start a fresh timer.
+        if (switchingNode != ChoiceEngineCore.core.nodes[ChoiceEngineCore.core.nodes.Count - 1]) {
+            switchingNode = -9991;
+        }
         foreach (NodeTimerInfo info in nodeTimers) {
             if (info.node == ChoiceEngineCore.core.nodes[ChoiceEngineCore.core.nodes.Count - 1] && switchingNode != info.node) {
                 switchingNode = info.node;

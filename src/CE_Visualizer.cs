@@ -39,6 +39,8 @@ public class CE_Visualizer : MonoBehaviour {
 		foreach (Transform child in transform.GetChild(0)) {
 			Destroy(child.gameObject);
 		}
+		// Destroy waits for the frame's end; detached now, the old boxes are not sized again.
+		transform.GetChild(0).DetachChildren();
 	}
 	/* ------------------------------------------------ */
 	void fitContent() {
@@ -63,7 +65,7 @@ public class CE_Visualizer : MonoBehaviour {
 	}
 	/* ------------------------------------------------ */
 	void gen(int node, bool hadPrevNode, GameObject prevObj, int x, int y) {
-		// Marks the node as visited, which lets the next_node check below stop at loops.
+		// Marks the node as visited, which lets the choice and next_node checks below stop at loops.
 		tr.Add(node); //Avoid generating the same node more than once.
 
 		// Falls back to index 0 when no dialogue entry matches the node.
@@ -94,8 +96,11 @@ public class CE_Visualizer : MonoBehaviour {
 				setup(line, go_0);
 				DrawLine(line, go);
 
-                y -= padding_y;
-                gen(ChoiceEngineCore.core.choice_options[c].next_node, true, go, x_buffer, y);
+                // A choice back to a node already drawn is not followed, so loops end.
+                if (!tr.Contains(ChoiceEngineCore.core.choice_options[c].next_node)) {
+                    y -= padding_y;
+                    gen(ChoiceEngineCore.core.choice_options[c].next_node, true, go, x_buffer, y);
+                }
 				i_buffer++;
 			}
 			// After each matching choice the next column moves right by padding_x, e.g. x=100 and
@@ -120,10 +125,11 @@ public class CE_Visualizer : MonoBehaviour {
 	}
 	/* ------------------------------------------------ */
 	GameObject spawn(int x, int y, string label, int c_node) {
-		// Each time x,y is already taken, the box moves right by padding_x.
+		// Each time x,y is already taken, the box moves right by padding_x and the check starts over.
 		for (int i = 0; i < incList.Count; i++) {
 			if (incList[i] == x && incList2[i] == y) {
 				x += padding_x;
+				i = -1;
 			}
 		}
 

@@ -252,39 +252,42 @@ public class ChoiceEngineCore : SettingsStorage
 
                 //GLOBAL SOUND EFFECT EFFECTS
 
-                //Kill
-                if (GameCreator.Core.Singleton<PersistentVariablesStorage>.Instance.nodeSkipEnabled == false)
-                {                    
-                    foreach (int soundEffectId in dialogue_prefs[j].soundEffectsToKill)
+                //Kill (also while skipping, so a skipped node still stops what it lists)
+                foreach (int soundEffectId in dialogue_prefs[j].soundEffectsToKill)
+                {
+                    soundEffect effect = CE_FunctionDB.core.getGlobalSoundEffectById(soundEffectId);
+                    if (effect != null)
                     {
-                        soundEffect effect = CE_FunctionDB.core.getGlobalSoundEffectById(soundEffectId);
-                        if (effect != null)
-                        {
 
-                            AudioSource src = effect.audioSource;
-                            // Removes only the AudioSource component. The soundEffect entry is
-                            // then taken out of the global list.
-                            Destroy(src);
+                        AudioSource src = effect.audioSource;
+                        // Removes only the AudioSource component. The soundEffect entry is
+                        // then taken out of the global list.
+                        Destroy(src);
 
-                            CE_Database.core.globalSoundEffects.Remove(effect);
-                        }
-                        else
-                        {
-                            Debug.Log("It seems like the audio source you are trying to kill does not exist.");
-                            Debug.Log("Please verify that the id:" + soundEffectId + " is the id of an existing sound effect.");
-                            Debug.Log("Please make sure you didn't input the id of an audioClip by accident, instead.");
-                        }
-                    }                    
+                        CE_Database.core.globalSoundEffects.Remove(effect);
+                    }
+                    else
+                    {
+                        Debug.Log("It seems like the audio source you are trying to kill does not exist.");
+                        Debug.Log("Please verify that the id:" + soundEffectId + " is the id of an existing sound effect.");
+                        Debug.Log("Please make sure you didn't input the id of an audioClip by accident, instead.");
+                    }
+                }
+                if (GameCreator.Core.Singleton<PersistentVariablesStorage>.Instance.nodeSkipEnabled == false)
+                {
                     //Add
                     foreach (soundEffect effect in dialogue_prefs[j].soundEffects)
                     {
                         // Each effect gets its own AudioSource on the shared audio holder, at the
-                        // current sound volume.
+                        // current sound volume. Re-entering this node first stops the source the
+                        // effect got last time and takes it out of the global list.
+                        if (CE_Database.core.globalSoundEffects.Remove(effect))
+                        {
+                            Destroy(effect.audioSource);
+                        }
                         AudioSource newRef = CE_ReferenceHolder.core.AudioHolder.AddComponent<AudioSource>();
                         newRef.volume = CE_Database.core.soundVolume;
-                        // The configured soundEffect object is stored in the global list, so
-                        // re-entering this node reassigns its audioSource and adds it to the list
-                        // again.
+                        // The configured soundEffect object itself is stored in the global list.
                         effect.audioSource = newRef;
                         CE_Database.core.globalSoundEffects.Add(effect);
                         newRef.Stop();
@@ -803,10 +806,14 @@ public class ChoiceEngineCore : SettingsStorage
                 CE_Dialogue.core.nextNode();
                 yield break;
             }
+            // With no choices at all the loop below never runs, so the name-request and
+            // unseen-node stops are checked here.
+            if (choice_options.Count == 0 && (dialogue_prefs[j].requestPlayerName || (CE_Database.core.skipType == 1 && currentNodeNew)))
+            {
+                switchSkip();
+            }
             for (int i = 0; i < choice_options.Count; i++)
             {
-                // The loop only runs when choice_options is non-empty. So with no choices at all,
-                // the name-request and unseen-node stops never trigger.
                 if (dialogue_prefs[j].node == choice_options[i].node || dialogue_prefs[j].requestPlayerName)
                 {
                     switchSkip();

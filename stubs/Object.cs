@@ -151,6 +151,7 @@ namespace UnityEngine
         public Transform GetChild(int index) { return children[index]; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
+        public void DetachChildren() { foreach (Transform child in children.ToArray()) child.SetParent(null); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 world = position;

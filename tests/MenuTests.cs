@@ -32,6 +32,7 @@ public class MenuTests
             Host.Run(0.5f);
             Assert.Equal("main_menu", Game.Scene);
             Assert.True(Game.Get<Image>("Fade").color.a > 0f);
+            Game.Get<CE_FadeSound>("Menu").sCoroutine();
             Host.Run(3f);
             Assert.Equal("story", Game.Scene);
             Assert.True(File.Exists(game.File("data.gdat")));
@@ -132,6 +133,13 @@ public class MenuTests
             Assert.False(Game.Db.cg_list[0].unlocked);
             Assert.Equal(2f, Game.Db.autoDelay);
             Assert.Contains(game.log, l => l.Contains("can't deserialize settings file"));
+
+            File.Delete(game.File("data.gdat"));
+            Game.Db.cg_list.Add(new cg { id = 2 });
+            Game.Db.autoDelay = 7f;
+            CE_GlobalDataLoader.core.globalSave();
+            game.Restart();
+            Assert.Equal(7f, Game.Db.autoDelay);
         }
     }
 

@@ -137,7 +137,7 @@ public class RulesTests
             Game.Engine.genAdd(70, false);
             Assert.Equal(new[] { 8, 0, 10 }, System.Array.ConvertAll(characters, c => c.current_affection));
             Assert.Equal(new[] { 6, 9 }, Game.Db.custom_variables.ConvertAll(v => v.value));
-            Assert.Equal("Best friend", characters[0].status);
+            Assert.Equal("Friend", characters[0].status);
             Assert.Equal("Stranger", characters[1].status);
 
             Game.Engine.genAdd(71, false);

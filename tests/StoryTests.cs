@@ -38,6 +38,7 @@ public class StoryTests
             AudioSource music = Game.Find("Core").GetComponents<AudioSource>()[0];
             Assert.True(music.isPlaying && music.clip.name == "story_theme");
             Assert.Equal("rain", Game.Get<AudioSource>("SoundEffects").clip.name);
+            Game.Goto(0);
 
             Game.Engine.genAdd(1, false);
             Host.Run(0.1f);
@@ -73,6 +74,7 @@ public class StoryTests
             Assert.True(Game.Db.cg_list[1].unlocked);
             Assert.False(Game.Find("Portrait").activeSelf);
             Assert.DoesNotContain(Game.Db.globalSoundEffects, e => e.id == 100);
+            Assert.DoesNotContain(Game.Find("SoundEffects").GetComponents<AudioSource>(), a => a.clip != null && a.clip.name == "rain");
             Assert.Equal("sea_theme", music.clip.name);
             Assert.True(Game.Get<CE_Dialogue>("Text").allowed);
 
@@ -218,9 +220,12 @@ public class StoryTests
             Assert.False(Game.Modes.nodeSkipEnabled);
             Assert.Empty(Game.Db.globalSoundEffects);
 
+            Game.Goto(0);
             Game.Goto(2);
             Game.Db.skipDelay = 5f;
             Game.Click("Skip");
+            Game.Engine.genAdd(4, false);
+            Assert.DoesNotContain(Game.Db.globalSoundEffects, e => e.id == 100);
             Game.Engine.genAdd(10, false);
             Host.Run(5.1f);
             Assert.Equal(new[] { 10, 11 }, Game.Engine.nodes.Skip(Game.Engine.nodes.Count - 2));
@@ -391,6 +396,14 @@ public class StoryTests
             Game.Goto(6);
             Host.Run(2f);
             Assert.Equal(6, Game.Node);
+
+            Game.Engine.genAdd(9, false);
+            Host.Run(1f);
+            Game.Engine.genAdd(6, false);
+            Host.Run(0.5f);
+            Game.Engine.genAdd(9, false);
+            Host.Run(2f);
+            Assert.Equal(9, Game.Node);
         }
     }
 
@@ -400,6 +413,8 @@ public class StoryTests
         using (Game game = new Game())
         {
             game.NewGame();
+            CE_DynamicImage companion = Game.Get<CE_DynamicImage>("Companion");
+            companion.sets[0].imageParts.Insert(0, new newPartInfo { originalPartId = 0, newPartImageId = 99 });
             Game.Goto(10);
             GameObject body = Assert.Single(Game.Children("Companion"));
             Assert.Equal("cat_running", body.GetComponent<Image>().sprite.name);
@@ -411,9 +426,11 @@ public class StoryTests
             Game.Goto(10);
             Assert.Single(Game.Children("Companion"));
 
-            Game.Get<CE_DynamicImage>("Companion").keepEnabledOnUnrelatedNodes = false;
+            companion.keepEnabledOnUnrelatedNodes = false;
             Game.Goto(6);
-            Assert.False(Game.Find("Companion").activeSelf);
+            Assert.DoesNotContain(Game.Children("Companion"), p => p.activeSelf);
+            Game.Goto(9);
+            Assert.Equal(2, Game.Children("Companion").Count(p => p.activeSelf));
         }
     }
 
@@ -446,6 +463,7 @@ public class StoryTests
         {
             game.NewGame();
             Game.Goto(3);
+            Game.Engine.choice_options.Add(new choice { node = 9, next_node = 8, label = "Back" });
             Game.Click("MenuButton");
             Game.Click("GraphButton");
             GameObject[] content = Game.Children("GraphContent");
@@ -453,6 +471,7 @@ public class StoryTests
             Assert.Equal(1f, content.First(b => b.name == "Street").GetComponent<Image>().color.r);
             Assert.Contains(content, b => b.name == "Entering a loop with node : 11");
             Assert.Contains(content, b => b.name == "Hide");
+            Assert.Contains(content, b => b.name == "Back");
             Assert.Contains(content, b => b.GetComponent<Image>().sprite != null && b.GetComponent<Image>().sprite.name == "line");
             Assert.True(Game.Get<RectTransform>("Graph").sizeDelta.y > 0);
         }
