@@ -58,20 +58,20 @@ public class CE_SaveLoad : MonoBehaviour
                 if (File.Exists(Application.persistentDataPath + "/" + PlayerPrefs.GetString("loadPath")))
                 {
                     ChoiceEngineCore.core.customLoadOnStart = true;
-                    BinaryFormatter bf2 = new BinaryFormatter();
-                    bf2.Binder = new SaveDataBinder();
-                    FileStream file2 = File.Open(Application.persistentDataPath + "/" + PlayerPrefs.GetString("loadPath"), FileMode.Open);
-                    PlayerData data2;
+                    BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new SaveDataBinder();
+                    FileStream file = File.Open(Application.persistentDataPath + "/" + PlayerPrefs.GetString("loadPath"), FileMode.Open);
+                    PlayerData savedData;
                     try
                     {
-                        data2 = (PlayerData)bf2.Deserialize(file2);
+                        savedData = (PlayerData)bf.Deserialize(file);
                     }
                     finally
                     {
-                        file2.Close();
+                        file.Close();
                     }
 
-                    int lvl = data2.currentLevel;
+                    int lvl = savedData.currentLevel;
                     // If the save still names a different scene, that scene is loaded and
                     // "loadPath" is kept, so the next Start tries again.
                     if (lvl != SceneManager.GetActiveScene().buildIndex)
@@ -389,15 +389,15 @@ public class CE_SaveLoad : MonoBehaviour
                     // Music always plays on the first AudioSource of this object, so that
                     // component must exist. Other sources are left as they are.
                     AudioSource[] sourcesInstance = this.GetComponents<AudioSource>();
-                    AudioSource CE_AudioSource = sourcesInstance[0];
+                    AudioSource musicSource = sourcesInstance[0];
                     ChoiceEngineCore.core.sCoroutine();
-                    CE_AudioSource.Stop();
-                    CE_AudioSource.volume = CE_Database.core.soundVolume;
+                    musicSource.Stop();
+                    musicSource.volume = CE_Database.core.soundVolume;
                     AudioClip clip = CE_FunctionDB.core.getAudioClipById(c);
                     if (clip)
                     {
-                        CE_AudioSource.clip = CE_FunctionDB.core.getAudioClipById(c);
-                        CE_AudioSource.Play();
+                        musicSource.clip = CE_FunctionDB.core.getAudioClipById(c);
+                        musicSource.Play();
                     }
                 }
 
@@ -684,9 +684,9 @@ public class CE_SaveLoad : MonoBehaviour
         }
         else
         {
-            foreach (Transform child2 in loadWindowSaves)
+            foreach (Transform child in loadWindowSaves)
             {
-                Destroy(child2.gameObject);
+                Destroy(child.gameObject);
             }
         }
         string[] allFiles = Directory.GetFiles(Application.persistentDataPath);
@@ -736,8 +736,8 @@ public class CE_SaveLoad : MonoBehaviour
                 }
 
 
-                var button2 = slot.transform.GetChild(1).GetComponent<Button>();
-                button2.onClick.AddListener(() =>
+                var deleteButton = slot.transform.GetChild(1).GetComponent<Button>();
+                deleteButton.onClick.AddListener(() =>
                 {
                     // s is passed along so the deletion redraws the same list.
                     confirmDeletion(Path.GetFileName(filePath), s);

@@ -211,12 +211,12 @@ public class ChoiceEngineCore : SettingsStorage
                     requestForm.SetActive(true);
                 }
                 //FADING SOUND
-                AudioSource audio1;
-                AudioSource[] asources = GetComponents<AudioSource>();
+                AudioSource musicSource;
+                AudioSource[] sources = GetComponents<AudioSource>();
                 // The first AudioSource on this object is used as the music channel. Index 2 is
                 // used for typing sound and index 3 for video audio, so the component order
                 // matters.
-                audio1 = asources[0];
+                musicSource = sources[0];
                 if (dialogue_prefs[j].change_sound)
                 {
                     if (dialogue_prefs[j].fade)
@@ -232,20 +232,20 @@ public class ChoiceEngineCore : SettingsStorage
                         {
                             // With fade on and an unknown sound id, nothing changes and the
                             // current music keeps playing.
-                            soundCoroutine = StartCoroutine(audioChange(audio1, soundToPlay));
+                            soundCoroutine = StartCoroutine(audioChange(musicSource, soundToPlay));
                         }
                     }
                     else
                     {
                         // Without fade, the old music stops even if the new clip id is unknown,
                         // which leaves silence.
-                        audio1.Stop();
+                        musicSource.Stop();
                         AudioClip soundToPlay = CE_FunctionDB.core.getAudioClipById(dialogue_prefs[j].soundId);
                         if (soundToPlay != null)
                         {
-                            audio1.clip = soundToPlay;
-                            audio1.loop = true;
-                            audio1.Play();
+                            musicSource.clip = soundToPlay;
+                            musicSource.loop = true;
+                            musicSource.Play();
                         }
                     }
                 }
@@ -511,9 +511,9 @@ public class ChoiceEngineCore : SettingsStorage
             options_area.transform.GetChild(0).gameObject.SetActive(true);
         }
         // Runs after spawnOptions, so any transform it removed from toDestroy survives.
-        for (int i2 = 0; i2 < toDestroy.Count; i2++)
+        for (int k = 0; k < toDestroy.Count; k++)
         {
-            Destroy(toDestroy[i2].gameObject);
+            Destroy(toDestroy[k].gameObject);
         }
         toDestroy.Clear();
 
@@ -540,24 +540,24 @@ public class ChoiceEngineCore : SettingsStorage
         if (debugging)
         {
             List<int> listCopy = new List<int>();
-            for (int i3 = 0; i3 < dialogue_prefs.Count; i3++)
+            for (int j = 0; j < dialogue_prefs.Count; j++)
             {                
-                if (listCopy.Contains(dialogue_prefs[i3].node))
+                if (listCopy.Contains(dialogue_prefs[j].node))
                 {
-                    Debug.Log("You have assigned node: " + dialogue_prefs[i3].node + " to the element on index: " + i3 + ", however, this node is already assigned to another element. This will most likely cause the game to become unresponsive when the people reaches that node.");
+                    Debug.Log("You have assigned node: " + dialogue_prefs[j].node + " to the element on index: " + j + ", however, this node is already assigned to another element. This will most likely cause the game to become unresponsive when the people reaches that node.");
                         }
                 else
-                    listCopy.Add(dialogue_prefs[i3].node);
-                if (dialogue_prefs[i3].text_area_sensitive)
+                    listCopy.Add(dialogue_prefs[j].node);
+                if (dialogue_prefs[j].text_area_sensitive)
                 {
-                    for (int i1 = 0; i1 < choice_options.Count; i1++)
-                        if (choice_options[i1].node == dialogue_prefs[i3].node)
-                            Debug.Log("Conflict: The dialogue area on list index " + i3 + " in dialogue_prefs is marked as sensitive ('text_area_sensitive = true'). However, there is a player dialogue option also assigned to the same node (" + dialogue_prefs[i3].node + ") on index " + i1 + " in 'choice_options'.");
+                    for (int k = 0; k < choice_options.Count; k++)
+                        if (choice_options[k].node == dialogue_prefs[j].node)
+                            Debug.Log("Conflict: The dialogue area on list index " + j + " in dialogue_prefs is marked as sensitive ('text_area_sensitive = true'). However, there is a player dialogue option also assigned to the same node (" + dialogue_prefs[j].node + ") on index " + k + " in 'choice_options'.");
                 }
 
-                if(char_spawn_points.Count < dialogue_prefs[i3].characterSprites.Count)
+                if(char_spawn_points.Count < dialogue_prefs[j].characterSprites.Count)
                 {
-                    Debug.Log("Potetntial issue : There are only " + char_spawn_points.Count + " character sprite spawn points. However, on index " + i3 + " of dialogue_prefs, the character sprite list 'characters' has length " + dialogue_prefs[i3].characterSprites.Count + ". This means that not all character sprites assigned will be displayed.");
+                    Debug.Log("Potetntial issue : There are only " + char_spawn_points.Count + " character sprite spawn points. However, on index " + j + " of dialogue_prefs, the character sprite list 'characters' has length " + dialogue_prefs[j].characterSprites.Count + ". This means that not all character sprites assigned will be displayed.");
                 }
             }
         }
@@ -579,10 +579,10 @@ public class ChoiceEngineCore : SettingsStorage
         videoPlayer.clip = video;
         videoPlayer.isLooping = isLooping;
 
-        AudioSource[] value = GetComponents<AudioSource>();
+        AudioSource[] sources = GetComponents<AudioSource>();
         // The fourth AudioSource on this object carries the video's sound, so at least four
         // sources must be attached.
-        AudioSource audioSource = value[3];
+        AudioSource audioSource = sources[3];
                 
         videoPlayer.audioOutputMode = VideoAudioOutputMode.AudioSource;
         videoPlayer.SetTargetAudioSource(0, audioSource);
@@ -626,20 +626,20 @@ public class ChoiceEngineCore : SettingsStorage
     {        
         List<int> chara_sprites_ids = new List<int>();
         List<int> prefab_indexes = new List<int>();
-        for (int a2 = 0; a2 < dialogue_prefs[j].characterSprites.Count; a2++)
+        for (int spriteIndex = 0; spriteIndex < dialogue_prefs[j].characterSprites.Count; spriteIndex++)
         {
-            if (dialogue_prefs[j].characterSprites[a2] != -1) {
+            if (dialogue_prefs[j].characterSprites[spriteIndex] != -1) {
                 // Stores the list position, not the sprite id. The id is read again from
                 // characterSprites[i] when the sprite is set.
-                chara_sprites_ids.Add(a2);
+                chara_sprites_ids.Add(spriteIndex);
             }
             else
                 chara_sprites_ids.Add(-1);
         }
-        for (int a3 = 0; a3 < dialogue_prefs[j].prefabs.Count; a3++)
-            if (dialogue_prefs[j].prefabs[a3] != null)
+        for (int prefabIndex = 0; prefabIndex < dialogue_prefs[j].prefabs.Count; prefabIndex++)
+            if (dialogue_prefs[j].prefabs[prefabIndex] != null)
             {
-                prefab_indexes.Add(a3);
+                prefab_indexes.Add(prefabIndex);
             }
             else
                 prefab_indexes.Add(-1);
@@ -759,9 +759,9 @@ public class ChoiceEngineCore : SettingsStorage
                 yield return new WaitForEndOfFrame();
             }
             backgroundTransitionObject.SetActive(false);
-            Color colorTemp2 = backgroundTransitionObject.GetComponent<Image>().color;
-            colorTemp2.a = 1f;
-            backgroundTransitionObject.GetComponent<Image>().color = colorTemp2;
+            Color resetColor = backgroundTransitionObject.GetComponent<Image>().color;
+            resetColor.a = 1f;
+            backgroundTransitionObject.GetComponent<Image>().color = resetColor;
         }        
     }
     private void displayText(string textToDisplay, bool appendToPreviousText,Text textObj)
@@ -1110,21 +1110,21 @@ public class ChoiceEngineCore : SettingsStorage
     /// audio_transitions_fade_speed per frame. It may overshoot by up to one step. For example, a
     /// step of 0.3 toward 0.5 ends at 0.6.
     /// </summary>
-    public IEnumerator audioChange(AudioSource audio1, AudioClip clip)
+    public IEnumerator audioChange(AudioSource musicSource, AudioClip clip)
     {
-        changingAudioSource = audio1;
-        while (audio1.volume > 0)
+        changingAudioSource = musicSource;
+        while (musicSource.volume > 0)
         {            
-            audio1.volume -= audio_transitions_fade_speed;
+            musicSource.volume -= audio_transitions_fade_speed;
             yield return new WaitForEndOfFrame();
         }
-        audio1.clip = clip;
-        audio1.loop = true;
-        audio1.Play();
-        while (audio1.volume < CE_Database.core.soundVolume)
+        musicSource.clip = clip;
+        musicSource.loop = true;
+        musicSource.Play();
+        while (musicSource.volume < CE_Database.core.soundVolume)
         {
             
-            audio1.volume += audio_transitions_fade_speed;
+            musicSource.volume += audio_transitions_fade_speed;
             yield return new WaitForEndOfFrame();
         }
         changingAudioSource = null;
