@@ -15,7 +15,7 @@ public class CE_Backlog : MonoBehaviour {
 
     public void showLog()
     {
-        int logEntiesCount = 0;
+        int logEntriesCount = 0;
         // Outer loop over history keeps entries in traversal order; a node visited twice shows its
         // lines twice.
         for (int i = 0; i < ChoiceEngineCore.core.nodes.Count; i++)
@@ -23,12 +23,12 @@ public class CE_Backlog : MonoBehaviour {
             for(int j = 0; j < ChoiceEngineCore.core.dialogue_prefs.Count; j++)
                 if (ChoiceEngineCore.core.dialogue_prefs[j].node == ChoiceEngineCore.core.nodes[i])
                 {
-                    logEntiesCount++;
+                    logEntriesCount++;
 
                     Text curText;
                     // A new entry is made only when the reused pool runs short, so calling again
                     // does not duplicate objects.
-                    if (_logEntries.Count < logEntiesCount)
+                    if (_logEntries.Count < logEntriesCount)
                     {
                         var newText = Instantiate(logEntryPrefab, logContainerRectTransform);
                         curText = newText.GetComponent<Text>();
@@ -36,7 +36,7 @@ public class CE_Backlog : MonoBehaviour {
                     }
                     else
                     {
-                        curText = _logEntries[logEntiesCount - 1];
+                        curText = _logEntries[logEntriesCount - 1];
                     }
 
 
@@ -50,7 +50,7 @@ public class CE_Backlog : MonoBehaviour {
 
         // Trims leftover entries from a longer earlier log; detaching before Destroy stops them
         // from counting in the layout this frame.
-        while (_logEntries.Count > logEntiesCount)
+        while (_logEntries.Count > logEntriesCount)
         {
             var entryObject = _logEntries[_logEntries.Count - 1].gameObject;
             _logEntries.RemoveAt(_logEntries.Count - 1);

@@ -123,8 +123,8 @@ public class CE_Choices : MonoBehaviour
         // The random branch is used only when every check passes.
         if (ChoiceEngineCore.core.choice_options[choiceIndex].next_is_random && checkAffectionPass && checkItemsPass && checkVariablesPass)
         {
-            List<int> arrayofIDs = ChoiceEngineCore.core.choice_options[choiceIndex].random_nodes;
-            nodeOnClick = randNodeGen(arrayofIDs);
+            List<int> randomNodes = ChoiceEngineCore.core.choice_options[choiceIndex].random_nodes;
+            nodeOnClick = randNodeGen(randomNodes);
         }
 
         // The node is not added if it is already the last one in the history, which stops a double
@@ -171,7 +171,7 @@ public class CE_Choices : MonoBehaviour
 	//Use this for initialization
 	void Start ()
 	{
-        Button button1 = this.GetComponent<Button>();
-        button1.onClick.AddListener(click);
+        Button button = this.GetComponent<Button>();
+        button.onClick.AddListener(click);
     }
 }

@@ -57,10 +57,9 @@ public class CE_MainMenuLoadGame : MonoBehaviour {
             string filePath = fileNames[i];
             if (filePath.Length > 4 && filePath.Substring(filePath.Length - 4, 4) == ".dat") {
                 if (Path.GetFileName(filePath) != "playerData.dat"){
-                    Transform parentTsf = loadWindowSaves;
-                    GameObject newSlot = Instantiate(slotPrefab, parentTsf);
+                    GameObject newSlot = Instantiate(slotPrefab, loadWindowSaves);
                     newSlot.transform.GetChild(0).transform.GetChild(0).gameObject.GetComponent<Text>().text = 
-                        Path.GetFileNameWithoutExtension(filePath).ToString() + " : " + File.GetCreationTime(filePath);
+                        Path.GetFileNameWithoutExtension(filePath) + " : " + File.GetCreationTime(filePath);
 
                     // Check for screenshot, load if found
                     if(File.Exists(Application.persistentDataPath + "/" + Path.GetFileNameWithoutExtension(filePath) + ".png")){

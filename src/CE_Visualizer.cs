@@ -20,15 +20,15 @@ public class CE_Visualizer : MonoBehaviour {
 	public int padding_x = 300;
 
 
-	List<int> tr = new List<int>();
-	List<int> incList = new List<int>();
-	List<int> incList2 = new List<int>();
+	List<int> visitedNodes = new List<int>();
+	List<int> usedXList = new List<int>();
+	List<int> usedYList = new List<int>();
 
 	/* ------------------------------------------------ */
 	public void open() {
-		tr.Clear();
-		incList.Clear();
-		incList2.Clear();
+		visitedNodes.Clear();
+		usedXList.Clear();
+		usedYList.Clear();
 		dispawn();
 
 		gen(0, false, null, starting_x, starting_y);
@@ -66,38 +66,38 @@ public class CE_Visualizer : MonoBehaviour {
 	/* ------------------------------------------------ */
 	void gen(int node, bool hadPrevNode, GameObject prevObj, int x, int y) {
 		// Marks the node as visited, which lets the choice and next_node checks below stop at loops.
-		tr.Add(node); //Avoid generating the same node more than once.
+		visitedNodes.Add(node); //Avoid generating the same node more than once.
 
 		// Falls back to index 0 when no dialogue entry matches the node.
-		int cD = 0;
+		int dialogueIndex = 0;
 		for (int i = 0; i < ChoiceEngineCore.core.dialogue_prefs.Count; i++) {
 			if (ChoiceEngineCore.core.dialogue_prefs[i].node == node) {
-				cD = i;
+				dialogueIndex = i;
 				break;
 			}
 		}
 
-		GameObject go_0 = spawn(x, y, ChoiceEngineCore.core.dialogue_prefs[cD].label, node);
+		GameObject nodeObject = spawn(x, y, ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].label, node);
 		if (hadPrevNode) {
 			GameObject line = new GameObject();
 			setup(line, prevObj);
-			DrawLine(line, go_0);
+			DrawLine(line, nodeObject);
 		}
 
 		int x_buffer = x;
 		int i_buffer = 0;
 		int y_buffer = y;
 		for (int c = 0; c < ChoiceEngineCore.core.choice_options.Count; c++) {
-			if (ChoiceEngineCore.core.choice_options[c].node == ChoiceEngineCore.core.dialogue_prefs[cD].node) {
+			if (ChoiceEngineCore.core.choice_options[c].node == ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].node) {
 				y -= padding_y;
 				GameObject go = spawn(x_buffer, y, ChoiceEngineCore.core.choice_options[c].label, node);
 
 				GameObject line = new GameObject();
-				setup(line, go_0);
+				setup(line, nodeObject);
 				DrawLine(line, go);
 
                 // A choice back to a node already drawn is not followed, so loops end.
-                if (!tr.Contains(ChoiceEngineCore.core.choice_options[c].next_node)) {
+                if (!visitedNodes.Contains(ChoiceEngineCore.core.choice_options[c].next_node)) {
                     y -= padding_y;
                     gen(ChoiceEngineCore.core.choice_options[c].next_node, true, go, x_buffer, y);
                 }
@@ -109,16 +109,16 @@ public class CE_Visualizer : MonoBehaviour {
 			y = y_buffer;
 		}
 
-		if (!tr.Contains(ChoiceEngineCore.core.dialogue_prefs[cD].next_node)) {
+		if (!visitedNodes.Contains(ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].next_node)) {
 			y -= padding_y;
-			gen(ChoiceEngineCore.core.dialogue_prefs[cD].next_node, true, go_0, x, y);
+			gen(ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].next_node, true, nodeObject, x, y);
 		} else {
-			if (ChoiceEngineCore.core.dialogue_prefs[cD].text_area_sensitive) {
+			if (ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].text_area_sensitive) {
 				y -= padding_y;
-				GameObject initial = spawn(x, y, "Entering a loop with node : " + ChoiceEngineCore.core.dialogue_prefs[cD].next_node.ToString(), -1);
+				GameObject initial = spawn(x, y, "Entering a loop with node : " + ChoiceEngineCore.core.dialogue_prefs[dialogueIndex].next_node.ToString(), -1);
 
 				GameObject line = new GameObject();
-				setup(line, go_0);
+				setup(line, nodeObject);
 				DrawLine(line, initial);
 			}
 		}
@@ -126,19 +126,19 @@ public class CE_Visualizer : MonoBehaviour {
 	/* ------------------------------------------------ */
 	GameObject spawn(int x, int y, string label, int c_node) {
 		// Each time x,y is already taken, the box moves right by padding_x and the check starts over.
-		for (int i = 0; i < incList.Count; i++) {
-			if (incList[i] == x && incList2[i] == y) {
+		for (int i = 0; i < usedXList.Count; i++) {
+			if (usedXList[i] == x && usedYList[i] == y) {
 				x += padding_x;
 				i = -1;
 			}
 		}
 
-		GameObject go = Instantiate(prefab, transform.GetChild(0)) as GameObject;
+		GameObject go = Instantiate(prefab, transform.GetChild(0));
 		go.transform.localPosition = new Vector2(x, y);
 		go.name = label;
 
-		Transform child0 = go.transform.GetChild(0);
-		child0.GetComponent<Text>().text = label;
+		Transform labelChild = go.transform.GetChild(0);
+		labelChild.GetComponent<Text>().text = label;
 
 		for (int i = 0; i < ChoiceEngineCore.core.nodes.Count; i++) {
 			//Mark the current node on the visualizer chart with a distinguishable color.
@@ -147,8 +147,8 @@ public class CE_Visualizer : MonoBehaviour {
 			}
 		}
 
-		incList.Add(x);
-		incList2.Add(y);
+		usedXList.Add(x);
+		usedYList.Add(y);
 		return go;
 	}
 	/* ------------------------------------------------ */
